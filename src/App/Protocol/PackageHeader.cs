@@ -1,0 +1,76 @@
+#region using
+
+using System;
+
+#endregion
+
+namespace App.Protocol
+{
+    internal class PackageHeader
+    {
+        int command = 0;
+        int sequence = 0;
+        int flags = 0;
+        int reserved = 0;
+        int checksum = 0;
+        public int Command()
+        {
+            return this.command;
+        }
+        public void SetCommand(int value)
+        {
+            this.command = value;
+        }
+        public int Sequence()
+        {
+            return this.sequence;
+        }
+        public void SetSequence(int value)
+        {
+            this.sequence = value;
+        }
+        public int Flags()
+        {
+            return this.flags;
+        }
+        public void SetFlags(int value)
+        {
+            this.flags = value;
+        }
+        public int Reserved()
+        {
+            return this.reserved;
+        }
+        public void SetReserved(int value)
+        {
+            this.reserved = value;
+        }
+        public int Checksum()
+        {
+            return this.checksum;
+        }
+        public void SetChecksum(int value)
+        {
+            this.checksum = value;
+        }
+        public byte[] ToBytes()
+        {
+            byte[] arrayBlock = new byte[24];
+            byte[] arraySize = BitConverter.GetBytes(arrayBlock.Length - 4);
+            byte[] arrayHander = BitConverter.GetBytes(this.command);
+            byte[] arrayIDHight = BitConverter.GetBytes(this.sequence);
+            byte[] arrayIDLow = BitConverter.GetBytes(this.flags);
+            byte[] arrayPos = BitConverter.GetBytes(this.reserved);
+            byte[] arrayPci = BitConverter.GetBytes(this.checksum);
+
+            Buffer.BlockCopy(arraySize, 0, arrayBlock, 0, 4);
+            Buffer.BlockCopy(arrayHander, 0, arrayBlock, 4, 4);
+            Buffer.BlockCopy(arrayIDHight, 0, arrayBlock, 8, 4);
+            Buffer.BlockCopy(arrayIDLow, 0, arrayBlock, 12, 4);
+            Buffer.BlockCopy(arrayPos, 0, arrayBlock, 16, 4);
+            Buffer.BlockCopy(arrayPci, 0, arrayBlock, 20, 4);
+            return arrayBlock;
+        }
+
+    }
+}

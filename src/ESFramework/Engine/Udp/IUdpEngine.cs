@@ -1,0 +1,10 @@
+namespace ESFramework.Engine.Udp
+{
+    /// <summary>
+    /// Udp引擎
+    /// </summary>
+    internal interface IUdpEngine
+    {
+        int ServerID { get; set; }
+    }
+}

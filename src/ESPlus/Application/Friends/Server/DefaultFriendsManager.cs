@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using ESFramework;
+using ESFramework.Server.UserManagement;
+using ESBasic;
+using ESBasic.Loggers;
+using ESPlus.Application.Friends;
+using ESPlus.Application.Friends.Server;
+using ESPlus.Application.Contacts;
+
+namespace ESPlus.Application.Friends.Server
+{
+    /// <summary>
+    /// 默认好友管理器
+    /// </summary>
+    public class DefaultFriendsManager : IFriendsManager
+    {
+        private IUserManager um;
+
+        public DefaultFriendsManager()
+        {
+        }
+
+        public DefaultFriendsManager(IUserManager mgr)
+        {
+            this.um = mgr;
+        }
+
+        public IUserManager UserManager
+        {
+            set { this.um = value; }
+        }
+
+        #region IFriendsManager 成员
+
+        public List<string> GetFriendsList(string userID, string tag)
+        {
+            return new List<string>();
+        }
+
+        
+        #endregion
+    }
+}
