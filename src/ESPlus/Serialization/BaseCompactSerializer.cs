@@ -37,7 +37,18 @@ namespace ESPlus.Serialization
         /// </summary>
         protected void DoSerialize(MemoryStream stream, Type type, object obj)
         {
-            Global.SerializeExternalType(stream, type, obj);
+            if (Global.IsExternalType(type))
+            {
+                Global.SerializeExternalType(stream, type, obj);
+                return;
+            }
+
+            //复杂类型：先写是否为null，再逐个属性序列化。
+            Global.SerializeExternalType(stream, typeof(bool), obj != null);
+            if (obj != null)
+            {
+                this.DoSerializeComplicatedType(type, obj, stream);
+            }
         }
 
         /// <summary>
@@ -64,7 +75,13 @@ namespace ESPlus.Serialization
 
         protected object DoDeserialize(Type type, byte[] buff, ref int offset)
         {
-            return Global.DeserialzeExternalType(type, buff, ref offset); 
+            if (Global.IsExternalType(type))
+            {
+                return Global.DeserialzeExternalType(type, buff, ref offset);
+            }
+
+            bool notNull = (bool)Global.DeserialzeExternalType(typeof(bool), buff, ref offset);
+            return notNull ? this.DoDeserializeComplicatedType(type, buff, ref offset) : null;
         }
         #endregion
 

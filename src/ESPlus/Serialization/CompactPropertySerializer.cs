@@ -96,6 +96,7 @@ namespace ESPlus.Serialization
                 {
                     throw new SerializeException(String.Format("对象{0}上的属性{1}值为null，这是不允许的。", type.Name, fieldName));
                 }
+                DoSerialize(stream, type.GetProperty(fieldName).PropertyType, null);
                 return;
             }
 
@@ -164,6 +165,14 @@ namespace ESPlus.Serialization
         public void GetFromat(string fieldName, Type type, ref int startOffet, StringBuilder offsetBuilder, StringBuilder formats)
         {
             formats.AppendLine("-----------------------------------------------------------------");
+            foreach (PropertyInfo p in this.GetCachedPropertys(type).Propertys)
+            {
+                //变长字段（string、byte[]、列表、复杂类型）以int长度或null标记开头，其后的偏移随内容而变。
+                int size = Global.GetFixedSize(p.PropertyType);
+                offsetBuilder.AppendLine(String.Format("{0}.{1}:{2}", fieldName, p.Name, startOffet));
+                formats.AppendLine(String.Format("{0}.{1}:{2}({3})", fieldName, p.Name, p.PropertyType.Name, size > 0 ? size.ToString() : "variable"));
+                startOffet += size;
+            }
         }
         #endregion
     }

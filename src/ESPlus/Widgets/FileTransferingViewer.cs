@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using ESBasic.Threading.Engines;
-using ESBasic.Threading;
 using ESBasic.ObjectManagement.Managers;
 using ESBasic;
 

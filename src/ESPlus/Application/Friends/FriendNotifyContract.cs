@@ -1,4 +1,3 @@
-using ESBasic.ObjectManagement;
 using ESBasic;
 
 namespace ESPlus.Application.Friends

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ESBasic.ObjectManagement;
 using ESBasic;
 
 namespace ESPlus.Application.Friends

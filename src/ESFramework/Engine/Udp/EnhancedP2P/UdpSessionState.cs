@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using ESBasic;
-using ESBasic.ObjectManagement.Trace;
 using System.Windows.Forms;
 namespace ESFramework.Engine.Udp.EnhancedP2P
 {

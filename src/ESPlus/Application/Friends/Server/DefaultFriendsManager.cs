@@ -34,7 +34,9 @@ namespace ESPlus.Application.Friends.Server
 
         public List<string> GetFriendsList(string userID, string tag)
         {
-            return new List<string>();
+            List<string> friends = new List<string>(this.um.GetOnlineUserList());
+            friends.Remove(userID);
+            return friends;
         }
 
         
