@@ -1,10 +1,12 @@
 using System.Net.Sockets;
 using ESFramework;
+using ESFramework.Codec;
 using ESFramework.Core;
 using ESFramework.Engine.ContractStyle.Stream;
 using ESFramework.Engine.ContractStyle.Text;
 using ESFramework.Engine.Udp;
 using MessageReceiving;
+using PacketQueues;
 
 namespace ContractFactories
 {

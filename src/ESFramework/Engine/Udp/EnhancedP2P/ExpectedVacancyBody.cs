@@ -62,6 +62,14 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
             set { ascending = value; }
         }
 
+        /// <summary>
+        /// 请求重传报体的类型
+        /// </summary>
+        protected override byte BodyType
+        {
+            get { return 1; }
+        }
+
         public ExpectedVacancyBody()
         { }
 
@@ -113,6 +121,14 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
         /// <param name="offset"></param>
         /// <returns></returns>
         public static ExpectedVacancyBody Parse(byte[] buff, int offset)
-        { return null; }
+        {
+            //报体在buff的末尾，其后的字节都是需要重传的包ID
+            ulong[] idArray = new ulong[(buff.Length - offset - 18) / 8];
+            for (int i = 0; i < idArray.Length; i++)
+            {
+                idArray[i] = BitConverter.ToUInt64(buff, offset + 18 + 8 * i);
+            }
+            return new ExpectedVacancyBody(BitConverter.ToUInt64(buff, offset + 1), BitConverter.ToUInt64(buff, offset + 9), idArray, buff[offset + 17] != 0);
+        }
     }
 }
