@@ -213,11 +213,12 @@ namespace ESFramework.Engine.Udp
             //'1.屏蔽一个异常：如果远程主机的某个UDP端口不可达，但是本地向该主机端口发送数据时，本地会出现异常。'
             //'2.屏蔽一个异常：远端主机强迫关闭了一个现有的连接的问题，远端主机使用了UDP的形式，'
             //'所以没有扼制UDP的关闭命令，但是本机依然保持这UDP的监昕，'
-            //SIO_UDP_CONNRESET (windows只支持这个)
+            //SIO_UDP_CONNRESET (windows只支持这个，其他系统上IOControl会抛出SocketException)
             uint IOC_IN = 0x80000000;
             uint IOC_VENDOR = 0x18000000;
             uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
-            client.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                client.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
 
             if (!isServer)
             {

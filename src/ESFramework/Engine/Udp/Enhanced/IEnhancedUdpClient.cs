@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using ESBasic.Loggers;
+using ESFramework.Codec;
 using ESBasic;
 
 namespace ESFramework.Engine.Udp.Enhanced

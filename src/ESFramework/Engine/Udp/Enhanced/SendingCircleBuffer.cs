@@ -110,6 +110,21 @@ namespace ESFramework.Engine.Udp.Enhanced
         }
 
         /// <summary>
+        /// 移除已被确认的包，并调整队首。
+        /// </summary>
+        public void Remove(ulong id)
+        {
+            lock (this.locker)
+            {
+                if (this.Contains(id))
+                {
+                    this.array[(id - this.initialIncreasingID) % (ulong)this.array.Length] = null;
+                }
+                this.AdjustHead();
+            }
+        }
+
+        /// <summary>
         /// 根据ID查找对应的元素。
         /// </summary>
         /// <param name="id"></param>
