@@ -117,7 +117,7 @@ namespace ESPlus.Widgets
         private void RefreshView()
         {
 
-            if (this.IsHandleCreated)
+            if (this.IsHandleCreated && !this.isStopped)
             {
                 this.Invoke(new MethodInvoker(delegate()
                 {

@@ -135,6 +135,7 @@ namespace ESPlus.Widgets
         void fileOutter_TransCancelled(TransferingProject a, FileTransDisrupttedType b)
         {
             this.OnProjectDisrupted(a,b);
+            this.onFileDisruptted(a.FileID, a.IsSender, b);
         }
         #endregion
 
@@ -168,6 +169,7 @@ namespace ESPlus.Widgets
             if (item != null)
             {
                 item.OnContinued();
+                this.onFileResumedStarted(a.FileID, a.IsSender);
             }
         }
         /// <summary>
@@ -194,6 +196,7 @@ namespace ESPlus.Widgets
             if (item == null)
             {
                 this.AddItem(new FileTransferItem(a, this.panel.Width - 20, Path.GetFileName(a.FileName), a.TotalLength, this.OnFileDeleted));
+                this.onFileTransStarted(a.FileID, a.IsSender);
             }
         }
         /// <summary>
@@ -219,6 +222,7 @@ namespace ESPlus.Widgets
         /// <param name="b"></param>
         private void OnSimpleFileTransCompleted(TransferingProject a, FileTransDisrupttedType b)
         {
+            this.onFileCompleted(a.FileID, a.IsSender);
             if (a.FileFinished)
             {
                 this.RemoveAndClearWhileFinished(a.FileID);
@@ -236,6 +240,7 @@ namespace ESPlus.Widgets
         private void OnSimpleTransDisrupted(TransferingProject a, FileTransDisrupttedType b)
         {
             this.OnProjectDisrupted(a, b);
+            this.onFileDisruptted(a.FileID, a.IsSender, b);
         }
         /// <summary>
         /// 开始简单传输协议的事件
@@ -359,6 +364,7 @@ namespace ESPlus.Widgets
                 this.itemManager.Remove(key);
                 item.Dispose();
                 this.panel.ResumeLayout(false);
+                this.OnAllFileRemovedWhileClosed(key);
 
                 return item;
             }

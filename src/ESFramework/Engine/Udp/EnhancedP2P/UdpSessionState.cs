@@ -53,6 +53,15 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
         private ulong     _pingCount;                           //收到Ping次数(非负值)
         private ulong     _pingAckCount;                        //Ping确认次数
         private ulong     _pingReceivedCount;                   //Pign接收次数
+        private int       _PassiveLinksReceived;                //收到的被动连接数
+        private int       _ActiveCreatedLinks;                  //主动创建的连接数
+        private bool      _ConnectedForUsing;                   //连接是否可用
+        private int       _Rw;                                  //接收窗口
+        private int       _Sw;                                  //发送窗口
+        private int       _LocalPublicTag;                      //本方公网标记
+        private int       _LocalReservedTag;                    //本方保留标记
+        private int       _RemoteRandomPublicTag;               //对方随机公网标记
+        private int       _RemoteRandomReservedTag;             //对方随机保留标记
 
 		#region --构造函数--
 		
@@ -322,6 +331,114 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
         {
             get { return _pingAckCount; }
             set { _pingAckCount = value; }
+        }
+
+        /*===================================================================
+			   收到的被动连接数
+		 =====================================================================*/
+        /// <summary>
+        /// 收到的被动连接数
+        /// </summary>
+        public int PassiveLinksReceived
+        {
+            get { return _PassiveLinksReceived; }
+            set { _PassiveLinksReceived = value; }
+        }
+
+        /*===================================================================
+			   主动创建的连接数
+		 =====================================================================*/
+        /// <summary>
+        /// 主动创建的连接数
+        /// </summary>
+        public int ActiveCreatedLinks
+        {
+            get { return _ActiveCreatedLinks; }
+            set { _ActiveCreatedLinks = value; }
+        }
+
+        /*===================================================================
+			   连接是否可用
+		 =====================================================================*/
+        /// <summary>
+        /// 连接是否可用
+        /// </summary>
+        public bool ConnectedForUsing
+        {
+            get { return _ConnectedForUsing; }
+            set { _ConnectedForUsing = value; }
+        }
+
+        /*===================================================================
+			   接收窗口
+		 =====================================================================*/
+        /// <summary>
+        /// 接收窗口
+        /// </summary>
+        public int Rw
+        {
+            get { return _Rw; }
+            set { _Rw = value; }
+        }
+
+        /*===================================================================
+			   发送窗口
+		 =====================================================================*/
+        /// <summary>
+        /// 发送窗口
+        /// </summary>
+        public int Sw
+        {
+            get { return _Sw; }
+            set { _Sw = value; }
+        }
+
+        /*===================================================================
+			   本方公网标记
+		 =====================================================================*/
+        /// <summary>
+        /// 本方公网标记
+        /// </summary>
+        public int LocalPublicTag
+        {
+            get { return _LocalPublicTag; }
+            set { _LocalPublicTag = value; }
+        }
+
+        /*===================================================================
+			   本方保留标记
+		 =====================================================================*/
+        /// <summary>
+        /// 本方保留标记
+        /// </summary>
+        public int LocalReservedTag
+        {
+            get { return _LocalReservedTag; }
+            set { _LocalReservedTag = value; }
+        }
+
+        /*===================================================================
+			   对方随机公网标记
+		 =====================================================================*/
+        /// <summary>
+        /// 对方随机公网标记
+        /// </summary>
+        public int RemoteRandomPublicTag
+        {
+            get { return _RemoteRandomPublicTag; }
+            set { _RemoteRandomPublicTag = value; }
+        }
+
+        /*===================================================================
+			   对方随机保留标记
+		 =====================================================================*/
+        /// <summary>
+        /// 对方随机保留标记
+        /// </summary>
+        public int RemoteRandomReservedTag
+        {
+            get { return _RemoteRandomReservedTag; }
+            set { _RemoteRandomReservedTag = value; }
         }
 		#endregion
 	}
