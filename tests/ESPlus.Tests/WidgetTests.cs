@@ -115,6 +115,7 @@ namespace ESPlus.Tests
             outter.Start(b);
             Assert.Equal(new[] { "started a True", "started b False" }, raised);
             Assert.Equal("a.txt", item("a").Controls.OfType<Label>().Single().Text);
+            Assert.True(item("b").Top >= item("a").Bottom);
 
             outter.Progress(a, 50);
             Assert.Equal(50, item("a").Controls.OfType<ProgressBar>().Single().Value);
@@ -134,6 +135,7 @@ namespace ESPlus.Tests
             outter.Progress(a, 100);
             outter.Complete(a);
             Assert.Null(item("a"));
+            Assert.True(item("b").Top < item("b").Height);
             Assert.NotNull(item("b"));
             outter.Complete(b);
             Assert.NotNull(item("b"));

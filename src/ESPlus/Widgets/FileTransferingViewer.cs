@@ -297,7 +297,7 @@ namespace ESPlus.Widgets
                 this.itemManager.Add(item.FileID, item);
                 this.panel.SuspendLayout();
                 this.panel.Controls.Add(item);
-                this.panel.ResumeLayout(false);
+                this.panel.ResumeLayout();
             }
         }
 
@@ -363,7 +363,7 @@ namespace ESPlus.Widgets
                 this.panel.Controls.Remove(item);
                 this.itemManager.Remove(key);
                 item.Dispose();
-                this.panel.ResumeLayout(false);
+                this.panel.ResumeLayout();
                 this.OnAllFileRemovedWhileClosed(key);
 
                 return item;
