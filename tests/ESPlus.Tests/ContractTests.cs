@@ -55,6 +55,32 @@ namespace ESPlus.Tests
             Assert.Null(session.Receive());
         }
 
+        [Theory]
+        [InlineData(ContractFormatStyle.Stream)]
+        [InlineData(ContractFormatStyle.Text)]
+        public void TcpStreamGivesItsMessagesOneByOne(ContractFormatStyle style)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (TcpClient client = new TcpClient())
+            {
+                client.Connect((IPEndPoint)listener.LocalEndpoint);
+                using (TcpClient accepted = listener.AcceptTcpClient())
+                {
+                    ContractSession session = ContractFactory.CreateContract(style, accepted.GetStream(), StreamHelper.For(style), (IPEndPoint)client.Client.LocalEndPoint, 1024, 7);
+                    Assert.Null(session.Receive());
+                    byte[] both = new TestMessage(style, 1, "first").ToStream().Concat(new TestMessage(style, 2, "second").ToStream()).ToArray();
+                    client.GetStream().Write(both, 0, both.Length);
+                    ReceiveResult result = null;
+                    Assert.True(Wait.Until(() => (result = session.Receive()) != null));
+                    Assert.Equal("first", TestMessage.BodyOf(result.GetMessage()));
+                    Assert.Equal(client.Client.LocalEndPoint, result.GetUserAddress().Ipe);
+                    Assert.Equal("second", TestMessage.BodyOf(session.Receive().GetMessage()));
+                }
+            }
+            listener.Stop();
+        }
+
         [Fact]
         public void BadDatagramsGiveInvalidResultsAndTheNextGoodOneComesThrough()
         {

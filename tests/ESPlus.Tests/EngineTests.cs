@@ -111,6 +111,14 @@ namespace ESPlus.Tests
                 relay.Silent = true;
                 Assert.True(Wait.Until(() => events.Contains(SessionClosedCause.PingTimeout + " " + relay.BackEndPoint.Port)));
 
+                // Unanswered, the client's send window fills up.
+                Assert.False(client.EnhancedUdpClient.ChannelIsBusy(relay.FrontEndPoint));
+                for (int i = 0; i < 128; i++)
+                {
+                    client.SendMessage(new TestMessage(ContractFormatStyle.Stream, 1, "lost"), relay.FrontEndPoint);
+                }
+                Assert.True(client.EnhancedUdpClient.ChannelIsBusy(relay.FrontEndPoint));
+
                 SessionClosedCause? closed = null;
                 client.EnhancedUdpClient.UdpSessionClosed += (ipe, cause) => closed = cause;
                 client.EnhancedUdpClient.CloseUdpSession(relay.FrontEndPoint);
