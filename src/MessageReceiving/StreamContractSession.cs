@@ -31,7 +31,7 @@ namespace MessageReceiving
             }
 
             byte[] prefix = NetworkHelper.ReceiveData(this.stream, this.PrefixLength);
-            byte[] frame = new byte[this.GetFrameLength(this.ParseHeader(prefix))];
+            byte[] frame = new byte[this.GetReadLength(this.ParseHeader(prefix))];
             prefix.CopyTo(frame, 0);
             if (frame.Length > prefix.Length)
             {

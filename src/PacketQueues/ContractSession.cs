@@ -47,13 +47,17 @@ namespace PacketQueues
             get { return this.startToken.Length + this.helper.MessageHeaderLength; }
         }
 
-        /// <summary>
-        /// 按消息头，整个帧的长度；消息头为null或者帧超过最大长度时只有PrefixLength。
-        /// </summary>
-        protected int GetFrameLength(IMessageHeader header)
+        private int FrameLength(IMessageHeader header)
         {
-            int length = header == null ? 0 : this.PrefixLength + header.MessageBodyLength + this.endToken.Length;
-            return length == 0 || length > this.maxMessageSize ? this.PrefixLength : length;
+            return this.PrefixLength + header.MessageBodyLength + this.endToken.Length;
+        }
+
+        /// <summary>
+        /// 按消息头要从流中读取的帧长度；消息头为null或者帧超过最大长度时只读PrefixLength。
+        /// </summary>
+        protected int GetReadLength(IMessageHeader header)
+        {
+            return header == null || this.FrameLength(header) > this.maxMessageSize ? this.PrefixLength : this.FrameLength(header);
         }
 
         /// <summary>
@@ -93,7 +97,7 @@ namespace PacketQueues
             {
                 return new ReceiveResult(address, MessageInvalidType.InvalidHeader);
             }
-            int frameLength = this.PrefixLength + header.MessageBodyLength + this.endToken.Length;
+            int frameLength = this.FrameLength(header);
             if (frameLength > this.maxMessageSize)
             {
                 return new ReceiveResult(address, MessageInvalidType.MessageSizeOverflow);
