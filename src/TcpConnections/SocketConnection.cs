@@ -111,7 +111,10 @@ namespace TcpConnections
                         List<string> ipList = NetworkHelper.GetIPList();
                         localIp = ipList[0];
                     }
-                    tcpClient = new TcpClient(new IPEndPoint(IPAddress.Parse(localIp), localPort));
+                    IPEndPoint bindEndPoint = new IPEndPoint(IPAddress.Parse(localIp), localPort);
+                    tcpClient = new TcpClient(bindEndPoint.AddressFamily);
+                    tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                    tcpClient.Client.Bind(bindEndPoint);
                 }
 
                 tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);

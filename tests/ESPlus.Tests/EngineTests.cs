@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using ESFramework.Core;
 using ESFramework.Engine.Udp.Enhanced;
 using Xunit;
@@ -70,6 +71,19 @@ namespace ESPlus.Tests
             client.SendMessage(new TestMessage(ContractFormatStyle.Stream, 1, "late"), server.EndPoint);
             Assert.False(Wait.Until(() => dispatcher.Count > 0, 500));
             server.Dispose();
+        }
+
+        [Fact]
+        public void AFullReceivingWindowNamesTheIDPastIt()
+        {
+            ReceivingCircleBuffer<string> buffer = new ReceivingCircleBuffer<string>(4, 1);
+            for (ulong id = 1; id <= 4; id++)
+            {
+                buffer.Add(id, id.ToString());
+            }
+            Task<ulong> min = Task.Run(() => buffer.GetMinVacancyID());
+            Assert.True(min.Wait(2000));
+            Assert.Equal(5UL, min.Result);
         }
 
         [Fact]

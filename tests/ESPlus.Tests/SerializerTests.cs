@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ESBasic.Emit.ForEntity;
 using ESFramework;
 using ESPlus.Application.Basic;
@@ -95,6 +97,25 @@ namespace ESPlus.Tests
             Assert.Null(RoundTrip(new P2PUdpProbeContract()).EndingIPE);
             Assert.Null(CompactPropertySerializer.Default.Deserialize<NotifyContract>(null, 0));
             Assert.Null(CompactPropertySerializer.Default.Deserialize<NotifyContract>(new byte[0], 0));
+        }
+
+        [Fact]
+        public void ThreadsThatShareASerializerEachGetTheirObjectBack()
+        {
+            for (int round = 0; round < 50; round++)
+            {
+                CompactPropertySerializer serializer = new CompactPropertySerializer();
+                Barrier barrier = new Barrier(4);
+                Task<UserIpeResContract>[] tasks = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
+                {
+                    barrier.SignalAndWait();
+                    return serializer.Deserialize<UserIpeResContract>(serializer.Serialize(new UserIpeResContract("ip" + i, i)), 0);
+                }, TaskCreationOptions.LongRunning)).ToArray();
+                for (int i = 0; i < 4; i++)
+                {
+                    Assert.Equal(i, tasks[i].Result.Port);
+                }
+            }
         }
 
         [Fact]

@@ -52,22 +52,25 @@ namespace ESPlus.Serialization
         //缓存已经获取的属性。
         private PropertyCacheEntry GetCachedPropertys(Type type)
         {
-            PropertyCacheEntry fields = null;
-
-            if (cachedPropertys.TryGetValue(type, out fields))
+            lock (this.cachedPropertys)
             {
+                PropertyCacheEntry fields = null;
+
+                if (cachedPropertys.TryGetValue(type, out fields))
+                {
+                    return fields;
+                }
+
+                PropertyInfo[] propertys = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+
+                Array.Sort(propertys, propertyComparer);
+
+                fields = new PropertyCacheEntry(DynamicMethodBuilder.CreatePropertyQuicker(propertys), propertys);
+
+                cachedPropertys.Add(type, fields);
+
                 return fields;
             }
-
-            PropertyInfo[] propertys = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
-
-            Array.Sort(propertys, propertyComparer);
-
-            fields = new PropertyCacheEntry(DynamicMethodBuilder.CreatePropertyQuicker(propertys), propertys);
-
-            cachedPropertys.Add(type, fields);
-
-            return fields;
         }
 
         /// <summary>

@@ -110,7 +110,14 @@ namespace ESPlus.Widgets
             {
                 Thread.Sleep(this.refreshSpanInSecs * 1000);
 
-                this.RefreshView();
+                try
+                {
+                    this.RefreshView();
+                }
+                catch (InvalidOperationException) when (this.isStopped)
+                {
+                    //The control was disposed between the handle check and Invoke.
+                }
             }
         }
 

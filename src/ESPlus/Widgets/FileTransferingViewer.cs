@@ -117,7 +117,6 @@ namespace ESPlus.Widgets
 
             //事件绑定
             this.fileOutter.ResumedFileTransStarted += new CbGeneric<TransferingProject>(this.OnProjectContinued);
-            this.fileOutter.SimpleTransDisrupted += new CbGeneric<TransferingProject, FileTransDisrupttedType>(this.OnProjectDisrupted);
             this.fileOutter.TransStarted += new CbGeneric<TransferingProject>(this.OnProjectTransStarted);
             this.fileOutter.TransferingProgress += new CbGeneric<string, ulong, ulong>(this.OnFileTransfering);
             this.fileOutter.SimpleTransCompleted += new CbGeneric<TransferingProject,FileTransDisrupttedType>(this.OnSimpleFileTransCompleted);
@@ -402,6 +401,11 @@ namespace ESPlus.Widgets
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && this.engine != null)
+            {
+                this.engine.Stop();
+                this.engine = null;
             }
             base.Dispose(disposing);
         }

@@ -23,7 +23,7 @@ namespace Networking.Base
         protected object _addressListLocker = new object();
         protected List<IPAddress> _hostAddressList = new List<IPAddress>();           //主机地址列表。一个主机名可能有多个IP(DNS轮询)。
         private bool _passive = false;
-        private bool _connected = false;
+        private volatile bool _connected = false;
         private DateTime _lastLinkTime = DateTime.Now;
         private int _firedReconnectCount = 0;
         private int _successfullyReconnectCount = 0;
@@ -40,8 +40,8 @@ namespace Networking.Base
         private int _uncompletedSendingCount4Busy = 100;
         protected object _sendingLocker = new object();
 
-        private IAgileLogger _logger = null;
-        private bool _disposing = false;
+        private IAgileLogger _logger = new EmptyAgileLogger();
+        private volatile bool _disposing = false;
        
         private AgileIPE _agileIPE = null;
         private ComponentBase _coderDecoder = null;
@@ -271,12 +271,12 @@ namespace Networking.Base
             {
                 this._lastLinkTime = DateTime.Now;
                 this._connected = this.ConnectServer();   
-                this._rebuildInterval = this._connected ? 0 : this._rebuildInterval;   //准备重连 
+                int rebuildInterval = this._connected ? 0 : this._rebuildInterval;   //准备重连 
 
                 //如果是Passive模式下第一次建立链接，那么处于重建状态而非重连。所用于处理重连的代码均要处理好Connected为False的情况。 
                 while (!this._connected)
                 {
-                    Thread.Sleep(this._rebuildInterval);
+                    Thread.Sleep(rebuildInterval);
                   
                     //如果需要重新监听
                     if (!this._connected)
@@ -295,9 +295,14 @@ namespace Networking.Base
                 //如果有多个IP，那么轮询建立链接
                 this._lastLinkTime = DateTime.Now;
                 this._tickCount = Environment.TickCount;
+                int rebuildCount = 0;
                 while (!(this._connected = this.ConnectServer()))
                 {
-                    Thread.Sleep(1);
+                    if (++rebuildCount >= this._maxRebuildCount)
+                    {
+                        throw new Exception(this.GetType().ToString() + " can not connect to the server after " + rebuildCount + " tries.");
+                    }
+                    Thread.Sleep(this._rebuildInterval);
                 }
                 this._connected = true;
             }
@@ -370,7 +375,7 @@ namespace Networking.Base
             while (shouldRebuild)
             {
                 Thread.Sleep(100);
-                shouldRebuild = !this._connected;   //Rebuild立即会重建
+                shouldRebuild = !this._disposing && !this._connected;   //Rebuild立即会重建
             }
             
         }

@@ -67,10 +67,12 @@ namespace Networking.Base
             }
 
             byte[] buffer = (byte[])iResult.AsyncState;
+            byte[] received = new byte[num];
+            Buffer.BlockCopy(buffer, 0, received, 0, num);
             if (this._invalidMessageReceived != null)
             {
                 MessageInvalidType invalidType = MessageInvalidType.DecodeError;
-                bool validated = ESFramework.Core.ValidationHelper.ValidateHeadAndSourceID(this._coderDecoder, buffer, this._sourceID, out invalidType);
+                bool validated = ESFramework.Core.ValidationHelper.ValidateHeadAndSourceID(this._coderDecoder, received, this._sourceID, out invalidType);
                 if (!validated)
                 {
                     this.GetLogger().Log("F New  ignoring : " + invalidType.ToString(), "TcpEngineBase.OnDataReceived", ErrorLevel.Fatal);
@@ -78,16 +80,23 @@ namespace Networking.Base
                 }
                 else
                 {
-                    this.CallReceivedMethod(buffer);
+                    this.CallReceivedMethod(received);
                 }
             }
             else
             {
-                this.CallReceivedMethod(buffer);
+                this.CallReceivedMethod(received);
             }
               
             this.ReconnectNow();
-            this._ntwStm.BeginRead(buffer, 0, buffer.Length, this.OnDataReceived, buffer);
+            try
+            {
+                this._ntwStm.BeginRead(buffer, 0, buffer.Length, this.OnDataReceived, buffer);
+            }
+            catch (Exception ex)
+            {
+                this.GetLogger().Log(this.GetType().ToString() + " can not read any more,msg:" + ex.Message, "TcpEngineBase.OnDataReceived", ErrorLevel.Low);
+            }
         }
     }
 }

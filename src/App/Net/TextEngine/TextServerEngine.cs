@@ -144,6 +144,7 @@ namespace App.Net.TextEngine {
                 else
                 {
                     AppLogger.Log(ex, LiteralDecoder.ab("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.High);
+                    this.tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
                 }
             }
 }

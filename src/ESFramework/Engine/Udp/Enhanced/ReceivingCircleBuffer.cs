@@ -163,7 +163,7 @@ namespace ESFramework.Engine.Udp.Enhanced
 
             int curIndex = this.headIndex;
             ulong id = this.headID;
-            while (this.array[curIndex] != null)
+            while (this.array[curIndex] != null && id - this.headID < (ulong)this.array.Length)
             {
                 curIndex = (curIndex + 1) % this.array.Length;
                 id++;
