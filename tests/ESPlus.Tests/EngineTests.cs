@@ -119,6 +119,7 @@ namespace ESPlus.Tests
                 Assert.True(Wait.Until(() => dispatcher.Count == 201));
                 Assert.Equal("again", dispatcher.Bodies.Last());
                 Assert.Contains(SessionResetCause.SessionRebuildOnOtherside + " " + relay.BackEndPoint.Port, events);
+                Assert.True(Wait.Until(() => client.EnhancedUdpClient.GetUdpSessionState()[relay.FrontEndPoint].WaitAckCount == 0));
 
                 // The peer goes silent.
                 server.EnhancedUdpClient.PingTimeoutInSecs = 1;
