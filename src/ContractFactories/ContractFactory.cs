@@ -12,24 +12,24 @@ namespace ContractFactories
 {
     internal static class ContractFactory
     {
-        public static ContractSession CreateContract(ContractFormatStyle style, NetworkStream stream, IContractHelper helper, AgileIPE agileIpe, int firstSetting, int secondSetting)
+        public static ContractSession CreateContract(ContractFormatStyle style, NetworkStream stream, IContractHelper helper, AgileIPE agileIpe, int maxMessageSize, int serverID)
         {
             if (style == ContractFormatStyle.Stream)
             {
-                return new StreamContractSession(stream, (IStreamContractHelper)helper, agileIpe, firstSetting, secondSetting);
+                return new StreamContractSession(stream, (IStreamContractHelper)helper, agileIpe, maxMessageSize, serverID);
             }
 
-            return new TextContractSession(stream, (ITextContractHelper)helper, agileIpe, firstSetting, secondSetting);
+            return new TextContractSession(stream, (ITextContractHelper)helper, agileIpe, maxMessageSize, serverID);
         }
 
-        public static ContractSession CreateUdpContract(ContractFormatStyle style, IUdpClient udpClient, IContractHelper helper, int firstSetting, int secondSetting)
+        public static ContractSession CreateUdpContract(ContractFormatStyle style, IUdpClient udpClient, IContractHelper helper, int maxMessageSize, int serverID)
         {
             if (style == ContractFormatStyle.Stream)
             {
-                return new UdpStreamContractSession(udpClient, (IStreamContractHelper)helper, firstSetting, secondSetting);
+                return new UdpStreamContractSession(udpClient, (IStreamContractHelper)helper, maxMessageSize, serverID);
             }
 
-            return new UdpMessageReceiver(udpClient, (ITextContractHelper)helper, firstSetting, secondSetting);
+            return new UdpMessageReceiver(udpClient, (ITextContractHelper)helper, maxMessageSize, serverID);
         }
     }
 }
