@@ -129,12 +129,12 @@ namespace ESPlus.Widgets
         /// <summary>
         /// 4.4.0ver版本，有独立的取消事件
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
-        void fileOutter_TransCancelled(TransferingProject a, FileTransDisrupttedType b)
+        /// <param name="project"></param>
+        /// <param name="disruptedType"></param>
+        void fileOutter_TransCancelled(TransferingProject project, FileTransDisrupttedType disruptedType)
         {
-            this.OnProjectDisrupted(a,b);
-            this.onFileDisruptted(a.FileID, a.IsSender, b);
+            this.OnProjectDisrupted(project,disruptedType);
+            this.onFileDisruptted(project.FileID, project.IsSender, disruptedType);
         }
         #endregion
 
@@ -142,9 +142,9 @@ namespace ESPlus.Widgets
         /// <summary>
         /// 窗体尺寸改变事件
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
-        private void OnMainPanelSizeChanged(object a, EventArgs b)
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void OnMainPanelSizeChanged(object sender, EventArgs e)
         {
             int itemWidth = this.panel.Width - 20;
 
@@ -160,25 +160,25 @@ namespace ESPlus.Widgets
         /// <summary>
         /// 项目被恢复事件
         /// </summary>
-        /// <param name="a"></param>
-        private void OnProjectContinued(TransferingProject a)
+        /// <param name="project"></param>
+        private void OnProjectContinued(TransferingProject project)
         {
 
-            FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(a.FileID);
+            FileTransferItem item = this.itemManager.SearchByKey(project.FileID);
             if (item != null)
             {
                 item.OnContinued();
-                this.onFileResumedStarted(a.FileID, a.IsSender);
+                this.onFileResumedStarted(project.FileID, project.IsSender);
             }
         }
         /// <summary>
         /// 项目中断事件
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
-        private void OnProjectDisrupted(TransferingProject a, FileTransDisrupttedType b)
+        /// <param name="project"></param>
+        /// <param name="disruptedType"></param>
+        private void OnProjectDisrupted(TransferingProject project, FileTransDisrupttedType disruptedType)
         {
-            FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(a.FileID);
+            FileTransferItem item = this.itemManager.SearchByKey(project.FileID);
             if (item != null)
             {
                 item.OnBroken();
@@ -187,15 +187,15 @@ namespace ESPlus.Widgets
         /// <summary>
         /// 开始一个文件传输事件
         /// </summary>
-        /// <param name="a"></param>
-        private void OnProjectTransStarted(TransferingProject a)
+        /// <param name="project"></param>
+        private void OnProjectTransStarted(TransferingProject project)
         {
 
-            FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(a.FileID);
+            FileTransferItem item = this.itemManager.SearchByKey(project.FileID);
             if (item == null)
             {
-                this.AddItem(new FileTransferItem(a, this.panel.Width - 20, Path.GetFileName(a.FileName), a.TotalLength, this.OnFileDeleted));
-                this.onFileTransStarted(a.FileID, a.IsSender);
+                this.AddItem(new FileTransferItem(project, this.panel.Width - 20, Path.GetFileName(project.FileName), project.TotalLength, this.OnFileDeleted));
+                this.onFileTransStarted(project.FileID, project.IsSender);
             }
         }
         /// <summary>
@@ -207,7 +207,7 @@ namespace ESPlus.Widgets
         private void OnFileTransfering(string key, ulong transmitted, ulong total)
         {
 
-            FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(key);
+            FileTransferItem item = this.itemManager.SearchByKey(key);
             if (item != null)
             {
                 item.SetProgress(total, transmitted);
@@ -217,38 +217,38 @@ namespace ESPlus.Widgets
         /// <summary>
         /// 简单传输协议完成事件【可以自动关闭】
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
-        private void OnSimpleFileTransCompleted(TransferingProject a, FileTransDisrupttedType b)
+        /// <param name="project"></param>
+        /// <param name="disruptedType"></param>
+        private void OnSimpleFileTransCompleted(TransferingProject project, FileTransDisrupttedType disruptedType)
         {
-            this.onFileCompleted(a.FileID, a.IsSender);
-            if (a.FileFinished)
+            this.onFileCompleted(project.FileID, project.IsSender);
+            if (project.FileFinished)
             {
-                this.RemoveAndClearWhileFinished(a.FileID);
+                this.RemoveAndClearWhileFinished(project.FileID);
             }
             else
             {
-                this.RemoveWhileFinished(a.FileID);
+                this.RemoveWhileFinished(project.FileID);
             }
         }
         /// <summary>
         /// 简单传输协议被中止事件【不会自动关闭】
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
-        private void OnSimpleTransDisrupted(TransferingProject a, FileTransDisrupttedType b)
+        /// <param name="project"></param>
+        /// <param name="disruptedType"></param>
+        private void OnSimpleTransDisrupted(TransferingProject project, FileTransDisrupttedType disruptedType)
         {
-            this.OnProjectDisrupted(a, b);
-            this.onFileDisruptted(a.FileID, a.IsSender, b);
+            this.OnProjectDisrupted(project, disruptedType);
+            this.onFileDisruptted(project.FileID, project.IsSender, disruptedType);
         }
         /// <summary>
         /// 开始简单传输协议的事件
         /// </summary>
-        /// <param name="a"></param>
-        private void OnSimpleTransStarted(TransferingProject a)
+        /// <param name="project"></param>
+        private void OnSimpleTransStarted(TransferingProject project)
         {
 
-            this.OnProjectTransStarted(a);
+            this.OnProjectTransStarted(project);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace ESPlus.Widgets
         {
             lock (this.itemManager)
             {
-                FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(fileID);
+                FileTransferItem item = this.itemManager.SearchByKey(fileID);
                 if (this.itemManager.ContainsKey(fileID))
                 {
                     if (!item.IsWorking)
@@ -339,7 +339,7 @@ namespace ESPlus.Widgets
         {
             lock (this.itemManager)
             {
-                FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(fileID);
+                FileTransferItem item = this.itemManager.SearchByKey(fileID);
                 if (this.itemManager.ContainsKey(fileID) && !item.IsWorking)
                 {
                     this.RemoveItem(fileID);
@@ -357,7 +357,7 @@ namespace ESPlus.Widgets
         {
             lock (this.itemManager)
             {
-                FileTransferItem item = (FileTransferItem)this.itemManager.SearchByKey(key);
+                FileTransferItem item = this.itemManager.SearchByKey(key);
                 this.panel.SuspendLayout();
                 this.panel.Controls.Remove(item);
                 this.itemManager.Remove(key);
