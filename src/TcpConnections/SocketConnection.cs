@@ -126,8 +126,7 @@ namespace TcpConnections
                 localPort = localEndPoint.Port;
                 localIp = localEndPoint.Address.ToString();
 
-                NetworkStream stream = tcpClient.GetStream();
-                return stream;
+                return tcpClient.GetStream();
             }
             catch (Exception ex)
             {

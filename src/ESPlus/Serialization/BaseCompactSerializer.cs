@@ -15,7 +15,7 @@ namespace ESPlus.Serialization
         /// </summary>
         public byte[] Serialize<T>(T obj)
         {
-            return this.Serialize(typeof(T), (object)obj);
+            return this.Serialize(typeof(T), obj);
         }
 
         /// <summary>

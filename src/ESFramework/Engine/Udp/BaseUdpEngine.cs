@@ -294,13 +294,12 @@ namespace ESFramework.Engine.Udp
         {
             try
             {
-                UserAddress pAddress = address;
                 this.eventTrigger.Action("", this.MessageReceived, address, msg);                //记录事件日志
                 IMessage response = messageDispatcher.DispatchMessage(msg);
                 if (response != null)
                 {
                     byte[] data = response.ToStream();
-                    this.udpClient.Send(data, pAddress.Ipe);
+                    this.udpClient.Send(data, address.Ipe);
                     this.eventTrigger.Action(ResourceStrings.Lookup("TQBlAHMAcwBhAGcAZQBTAGUAbgB0AA=="), this.MessageSent, address, response);//记录事件日志
                 }
             }
