@@ -1,11 +1,11 @@
 namespace ESFramework
 {
     /// <summary>
-    /// Hidden strings of the code are left as they are written: bq returns its argument unchanged.
+    /// Hidden strings of the code are left as they are written: Decode returns its argument unchanged.
     /// </summary>
     internal static class StringDecoder
     {
-        public static string bq(string text)
+        public static string Decode(string text)
         {
             return text;
         }

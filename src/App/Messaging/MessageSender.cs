@@ -68,13 +68,13 @@ namespace App.Messaging
         {
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
 
             int mType = isPost ? this.messageTypeRoom.InformationByPost : this.messageTypeRoom.InformationBySend;
             OutgoingPacket message = contractBuilder.Build<BinaryInformationContract>(key, mType, new BinaryInformationContract(type, content), deviceName);
 
-            if (deviceName == StringDecoder.bq("XwAwAA==") || cm == ChannelMode.TransferByServer)
+            if (deviceName == StringDecoder.Decode("XwAwAA==") || cm == ChannelMode.TransferByServer)
             {
                 return this.channel.SendByServer(message, isPost, atCB);
             }
@@ -106,7 +106,7 @@ namespace App.Messaging
         {
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
             OutgoingPacket message = contractBuilder.Build<BinaryInformationContract>(key, this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(type, content), deviceName);
             channel.SendRequest(message, this.messageTypeRoom.Ack);
@@ -116,7 +116,7 @@ namespace App.Messaging
         {
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
             OutgoingPacket message = contractBuilder.Build<BinaryInformationContract>(key, this.messageTypeRoom.InformationNeedAck, new BinaryInformationContract(type, content), deviceName);
             channel.SendRequest(message, this.messageTypeRoom.Ack, new SendCallback(this.OnAckCallback), new CallbackState<AckHandler>(handler, asyncTag));
@@ -141,11 +141,11 @@ namespace App.Messaging
             if (complexContent == null || complexContent.Length == 0)
                 return;
             if (frameSize == 0)
-                throw new ArgumentException(StringDecoder.bq("VgBhAGwAdQBlACAAbwBmACAAZgByAGEAZwBtAGUAbgB0AFMAaQB6AGUAIABtAHUAcwB0ACAAYgBlACAAZwByAGUAYQB0AGUAcgAgAHQAaABhAG4AIAAwAC4A"));
+                throw new ArgumentException(StringDecoder.Decode("VgBhAGwAdQBlACAAbwBmACAAZgByAGEAZwBtAGUAbgB0AFMAaQB6AGUAIABtAHUAcwB0ACAAYgBlACAAZwByAGUAYQB0AGUAcgAgAHQAaABhAG4AIAAwAC4A"));
 
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
             int messageId = System.Threading.Interlocked.Increment(ref this.blobMessageId);
             int frameCount = complexContent.Length / frameSize;
@@ -159,7 +159,7 @@ namespace App.Messaging
             {
                 if (!this.channel.Connected.Value && cm != ChannelMode.ByP2PChannel)
                 {
-                    throw new Exception(StringDecoder.bq("VABoAGUAIABjAG8AbgBuAGUAYwB0AGkAbwBuACAAdABvACAAcwBlAHIAdgBlAHIAIABpAHMAIABpAG4AdABlAHIAcgB1AHAAdABlAGQAIAAhAA=="));
+                    throw new Exception(StringDecoder.Decode("VABoAGUAIABjAG8AbgBuAGUAYwB0AGkAbwBuACAAdABvACAAcwBlAHIAdgBlAHIAIABpAHMAIABpAG4AdABlAHIAcgB1AHAAdABlAGQAIAAhAA=="));
                 }
 
                 byte[] body = null;
@@ -175,7 +175,7 @@ namespace App.Messaging
                 BlobFragmentContract contract = new BlobFragmentContract(messageId, type, i, body, (i == frameCount - 1));
                 OutgoingPacket message = contractBuilder.Build<BlobFragmentContract>(key, this.messageTypeRoom.BlobInformation, contract, deviceName);
 
-                if (deviceName == StringDecoder.bq("XwAwAA==") || cm == ChannelMode.TransferByServer)
+                if (deviceName == StringDecoder.Decode("XwAwAA==") || cm == ChannelMode.TransferByServer)
                 {
                     this.channel.SendByServer(message, false, ActionTypeOnChannelIsBusy.Continue);
                 }
@@ -194,7 +194,7 @@ namespace App.Messaging
         {
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
             OutgoingPacket message = contractBuilder.Build<BinaryInformationContract>(key, this.messageTypeRoom.Request, new BinaryInformationContract(type, content), deviceName);
             
@@ -202,7 +202,7 @@ namespace App.Messaging
             BinaryInformationContract response = contractBuilder.Parse<BinaryInformationContract>(responseMsg);
             if (response == null)
             {
-                string s = string.Format(StringDecoder.bq("VABoAGUAcgBlACAAaQBzACAAYQBuACAAZQB4AGMAZQBwAHQAaQBvAG4AIABvAGMAYwB1AHIAZQBkACAAdwBoAGUAbgAgAHsAMAB9ACAAaABhAG4AZABpAG4AZwAgAHQAaABlACAAcQB1AGUAcgB5ACAAbwBmACAAewAxAH0ALgA="), deviceName, type);
+                string s = string.Format(StringDecoder.Decode("VABoAGUAcgBlACAAaQBzACAAYQBuACAAZQB4AGMAZQBwAHQAaQBvAG4AIABvAGMAYwB1AHIAZQBkACAAdwBoAGUAbgAgAHsAMAB9ACAAaABhAG4AZABpAG4AZwAgAHQAaABlACAAcQB1AGUAcgB5ACAAbwBmACAAewAxAH0ALgA="), deviceName, type);
                 throw new HandingException(s);
             }
             return response.Content;
@@ -212,7 +212,7 @@ namespace App.Messaging
         {
             if (deviceName == null)
             {
-                deviceName = StringDecoder.bq("XwAwAA==");
+                deviceName = StringDecoder.Decode("XwAwAA==");
             }
             OutgoingPacket message = contractBuilder.Build<BinaryInformationContract>(key, this.messageTypeRoom.Request, new BinaryInformationContract(type, content), deviceName);
 
@@ -230,7 +230,7 @@ namespace App.Messaging
                 BinaryInformationContract response = contractBuilder.Parse<BinaryInformationContract>(responseMsg);
                 if (response == null)
                 {
-                    ex = new HandingException(StringDecoder.bq("VABoAGUAcgBlACAAaQBzACAAYQBuACAAZQB4AGMAZQBwAHQAaQBvAG4AIABvAGMAYwB1AHIAZQBkACAAdwBoAGUAbgAgAHMAZQByAHYAZQByACAAaABhAG4AZABpAG4AZwAgAHQAaABlACAAcQB1AGUAcgB5AC4A"));
+                    ex = new HandingException(StringDecoder.Decode("VABoAGUAcgBlACAAaQBzACAAYQBuACAAZQB4AGMAZQBwAHQAaQBvAG4AIABvAGMAYwB1AHIAZQBkACAAdwBoAGUAbgAgAHMAZQByAHYAZQByACAAaABhAG4AZABpAG4AZwAgAHQAaABlACAAcQB1AGUAcgB5AC4A"));
                 }
                 else
                 {

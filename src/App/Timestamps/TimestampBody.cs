@@ -28,7 +28,7 @@ namespace App.Timestamps
 
         public void ToStream(byte[] array, int start)
         {
-            TimeSpan ts = timestamp - DateTime.Parse(StringDecoder.bq("MgAwADEAMAAtADAAMQAtADAAMQAgADAAMAA6ADAAMAA6ADAAMAA="));
+            TimeSpan ts = timestamp - DateTime.Parse(StringDecoder.Decode("MgAwADEAMAAtADAAMQAtADAAMQAgADAAMAA6ADAAMAA6ADAAMAA="));
             double dLen = ts.TotalMilliseconds;
             byte[] daleArray = BitConverter.GetBytes(dLen);
             Buffer.BlockCopy(daleArray, 0, array, start, 8);
@@ -37,7 +37,7 @@ namespace App.Timestamps
         public static TimestampBody FromBytes(byte[] array, int start)
         {
             double delta = BitConverter.ToDouble(array, start);
-            DateTime date = (DateTime.Parse(StringDecoder.bq("MgAwADEAMAAtADAAMQAtADAAMQAgADAAMAA6ADAAMAA6ADAAMAA="))).AddMilliseconds(delta);
+            DateTime date = (DateTime.Parse(StringDecoder.Decode("MgAwADEAMAAtADAAMQAtADAAMQAgADAAMAA6ADAAMAA6ADAAMAA="))).AddMilliseconds(delta);
             return new TimestampBody(date);
         }
     }

@@ -44,7 +44,7 @@ namespace App.Net.TextEngine {
 				ITextContractHelper contractHelper = value as ITextContractHelper;
 				if (contractHelper == null)
 				{
-					throw new ArgumentException(LiteralDecoder.ab("VABoAGUAIAB0AHkAcABlACAAbwBmACAAdgBhAGwAdQBlACAAaQBzACAAbgBvAHQAIABJAFQAZQB4AHQAQwBvAG4AdAByAGEAYwB0AEgAZQBsAHAAZQByAC4A"));
+					throw new ArgumentException(LiteralDecoder.Decode("VABoAGUAIAB0AHkAcABlACAAbwBmACAAdgBhAGwAdQBlACAAaQBzACAAbgBvAHQAIABJAFQAZQB4AHQAQwBvAG4AdAByAGEAYwB0AEgAZQBsAHAAZQByAC4A"));
 				}
 				this.TextContractHelper = contractHelper;
 			}
@@ -81,7 +81,7 @@ namespace App.Net.TextEngine {
                 }
                 else
                 {
-                    AppLogger.Log(ex, LiteralDecoder.ab("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFIAZQBjAGUAaQB2AGUARgBpAHIAcwB0AE0AZQBzAHMAYQBnAGUA"), ErrorLevel.High);
+                    AppLogger.Log(ex, LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFIAZQBjAGUAaQB2AGUARgBpAHIAcwB0AE0AZQBzAHMAYQBnAGUA"), ErrorLevel.High);
                 }
             }
 }	
@@ -111,7 +111,7 @@ namespace App.Net.TextEngine {
                     if (header == null)
                     {
                         tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
-                        AppLogger.Log(LiteralDecoder.ab("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.ab("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.InvalidHeader), LiteralDecoder.ab("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
+                        AppLogger.Log(LiteralDecoder.Decode("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.Decode("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.InvalidHeader), LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
                         di(tcpContext.UserAddress, MessageInvalidType.InvalidHeader);
                         return;
                     }
@@ -127,7 +127,7 @@ namespace App.Net.TextEngine {
 					if (tcpContext.r3XI94jAP())
                     {
                         tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
-                        AppLogger.Log(LiteralDecoder.ab("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.ab("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow), LiteralDecoder.ab("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
+                        AppLogger.Log(LiteralDecoder.Decode("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.Decode("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow), LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
                         di(tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow);
                         return;
                     }
@@ -143,7 +143,7 @@ namespace App.Net.TextEngine {
                 }
                 else
                 {
-                    AppLogger.Log(ex, LiteralDecoder.ab("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.High);
+                    AppLogger.Log(ex, LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.High);
                     this.tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
                 }
             }

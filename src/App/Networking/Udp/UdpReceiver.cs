@@ -93,7 +93,7 @@ namespace App.Networking.Udp
 
             if (head.sMDZFAUv1() != PacketType.J73ejQo9I)
             {
-                string error = string.Format(LiteralDecoder.ab("RABhAHQAYQBGAHIAYQBnAG0AZQBuAHQAVAB5AHAAZQAgAGkAcwAgAFcAcgBvAG4AZwAgACEAIABEAGEAdABhAGcAcgBhAG0ASQBEADoAewAwAH0AIAAsAEQAYQB0AGEARgByAGEAZwBtAGUAbgB0AFQAeQBwAGUAOgB7ADEAfQAgACwAQwBvAHUAbgB0AEkAbgBDAGEAYwBoAGUAOgB7ADIAfQA="), head.picqMSsOX(), (int)head.sMDZFAUv1(), this.buffer.Count);
+                string error = string.Format(LiteralDecoder.Decode("RABhAHQAYQBGAHIAYQBnAG0AZQBuAHQAVAB5AHAAZQAgAGkAcwAgAFcAcgBvAG4AZwAgACEAIABEAGEAdABhAGcAcgBhAG0ASQBEADoAewAwAH0AIAAsAEQAYQB0AGEARgByAGEAZwBtAGUAbgB0AFQAeQBwAGUAOgB7ADEAfQAgACwAQwBvAHUAbgB0AEkAbgBDAGEAYwBoAGUAOgB7ADIAfQA="), head.picqMSsOX(), (int)head.sMDZFAUv1(), this.buffer.Count);
                 throw new PacketFormatException(error);
             }
 

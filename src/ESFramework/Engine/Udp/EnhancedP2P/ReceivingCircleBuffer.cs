@@ -81,7 +81,7 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
                 if (id < this.headID) return;
                 if (id - this.headID >= (ulong)this.array.Length)
                 {
-                    string message = string.Format(StringDecoder.bq("agBpAGQAOgAgACIAewAwAH0AIgAgAGkAcwAgAG8AdQB0ACAAbwBmACAAdABoAGUAIAByAGUAYwBlAGkAdgBpAG4AZwAgAGIAdQBmAGYAZQByAC4AIABIAGUAYQBkACAAaQBkADoAIAB7ADEAfQAsACAAYgB1AGYAZgBlAHIAIABzAGkAegBlADoAewAyAH0A"), id, this.headID, this.array.Length);
+                    string message = string.Format(StringDecoder.Decode("agBpAGQAOgAgACIAewAwAH0AIgAgAGkAcwAgAG8AdQB0ACAAbwBmACAAdABoAGUAIAByAGUAYwBlAGkAdgBpAG4AZwAgAGIAdQBmAGYAZQByAC4AIABIAGUAYQBkACAAaQBkADoAIAB7ADEAfQAsACAAYgB1AGYAZgBlAHIAIABzAGkAegBlADoAewAyAH0A"), id, this.headID, this.array.Length);
                     throw new ArgumentOutOfRangeException(message);
                 }
                 ulong index = (id - this.initialIncreasingID) % (ulong)this.array.Length;
@@ -159,7 +159,7 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
 
                 if (ret.Count == 0)
                 {
-                    throw new Exception(StringDecoder.bq("SQB0ACcAcwAgAGkAbQBwAG8AcwBzAGkAYgBsAGUAIAB0AGgAYQB0ACAAVgBhAGMAYQBuAGMAeQBJAEQAIABMAGkAcwB0ACAAaQBzACAAZQBtAHAAdAB5ACAAIQA="));
+                    throw new Exception(StringDecoder.Decode("SQB0ACcAcwAgAGkAbQBwAG8AcwBzAGkAYgBsAGUAIAB0AGgAYQB0ACAAVgBhAGMAYQBuAGMAeQBJAEQAIABMAGkAcwB0ACAAaQBzACAAZQBtAHAAdAB5ACAAIQA="));
                 }
 
                 return ret;
