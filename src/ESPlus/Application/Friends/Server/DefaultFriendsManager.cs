@@ -14,27 +14,27 @@ namespace ESPlus.Application.Friends.Server
     /// </summary>
     public class DefaultFriendsManager : IFriendsManager
     {
-        private IUserManager um;
+        private IUserManager userManager;
 
         public DefaultFriendsManager()
         {
         }
 
-        public DefaultFriendsManager(IUserManager mgr)
+        public DefaultFriendsManager(IUserManager userManager)
         {
-            this.um = mgr;
+            this.userManager = userManager;
         }
 
         public IUserManager UserManager
         {
-            set { this.um = value; }
+            set { this.userManager = value; }
         }
 
         #region IFriendsManager 成员
 
         public List<string> GetFriendsList(string userID, string tag)
         {
-            List<string> friends = new List<string>(this.um.GetOnlineUserList());
+            List<string> friends = new List<string>(this.userManager.GetOnlineUserList());
             friends.Remove(userID);
             return friends;
         }
