@@ -10,7 +10,7 @@ namespace App.Net.HeaderedConnections {
 
     #region TcpTextStreamService
 
-    internal sealed class HeaderedConnection : TjeuI2RPekBZSq9EWB.pwnwh05wiwarvo586v
+    internal sealed class HeaderedConnection : TcpSessions.Session
     {
        
         private byte[] headerBuffer;

@@ -9,7 +9,7 @@ using ESFramework.Core.Configurations;
 using ESFramework.Core.TransceiverDispatching;
 using ESFramework.Core;
 
-namespace yQTpNGGH9FurH9WVOD
+namespace MessageDispatching
 {
     interface IMessageDispatcher
     {

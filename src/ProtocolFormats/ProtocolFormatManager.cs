@@ -4,7 +4,7 @@ using ESFramework.Engine.ContractStyle.Text;
 using EaLpUUy2awSRjaAAVSy;
 using pM0LdAyjnyjj8vxkjtm;
 
-namespace y4TobGym2xp9CoLomYg
+namespace ProtocolFormats
 {
     static class ProtocolFormatManager
     {

@@ -7,7 +7,7 @@ using ESFramework.Core;
 using ESFramework.Engine.Tcp.Server;
 using loFMOGktOPXDhlhfXu;
 using mReuEjgEPWDP1g5mtD;
-namespace TjeuI2RPekBZSq9EWB
+namespace TcpSessions
 {
     /// <summary>
     /// 连接会话。
