@@ -57,18 +57,18 @@ namespace App.Protocol
         {
             byte[] arrayBlock = new byte[24];
             byte[] arraySize = BitConverter.GetBytes(arrayBlock.Length - 4);
-            byte[] arrayHander = BitConverter.GetBytes(this.command);
-            byte[] arrayIDHight = BitConverter.GetBytes(this.sequence);
-            byte[] arrayIDLow = BitConverter.GetBytes(this.flags);
-            byte[] arrayPos = BitConverter.GetBytes(this.reserved);
-            byte[] arrayPci = BitConverter.GetBytes(this.checksum);
+            byte[] arrayCommand = BitConverter.GetBytes(this.command);
+            byte[] arraySequence = BitConverter.GetBytes(this.sequence);
+            byte[] arrayFlags = BitConverter.GetBytes(this.flags);
+            byte[] arrayReserved = BitConverter.GetBytes(this.reserved);
+            byte[] arrayChecksum = BitConverter.GetBytes(this.checksum);
 
             Buffer.BlockCopy(arraySize, 0, arrayBlock, 0, 4);
-            Buffer.BlockCopy(arrayHander, 0, arrayBlock, 4, 4);
-            Buffer.BlockCopy(arrayIDHight, 0, arrayBlock, 8, 4);
-            Buffer.BlockCopy(arrayIDLow, 0, arrayBlock, 12, 4);
-            Buffer.BlockCopy(arrayPos, 0, arrayBlock, 16, 4);
-            Buffer.BlockCopy(arrayPci, 0, arrayBlock, 20, 4);
+            Buffer.BlockCopy(arrayCommand, 0, arrayBlock, 4, 4);
+            Buffer.BlockCopy(arraySequence, 0, arrayBlock, 8, 4);
+            Buffer.BlockCopy(arrayFlags, 0, arrayBlock, 12, 4);
+            Buffer.BlockCopy(arrayReserved, 0, arrayBlock, 16, 4);
+            Buffer.BlockCopy(arrayChecksum, 0, arrayBlock, 20, 4);
             return arrayBlock;
         }
 
