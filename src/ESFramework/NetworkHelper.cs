@@ -85,20 +85,19 @@ namespace ESFramework
         public static ushort GetMinMTU()
         {
             List<ushort> mtuList = new List<ushort>();
-            foreach (NetworkInterface a in NetworkInterface.GetAllNetworkInterfaces())
+            foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
                 // Loopback and non-IPv4 adapters are skipped, so only IPv4 adapters count toward
                 // the minimum.
-                if (NetworkInterfaceType.Loopback == a.NetworkInterfaceType)
+                if (NetworkInterfaceType.Loopback == adapter.NetworkInterfaceType)
                 {
                     continue;
                 }
-                if (!a.Supports(NetworkInterfaceComponent.IPv4))
+                if (!adapter.Supports(NetworkInterfaceComponent.IPv4))
                 {
                     continue;
                 }
-                IPInterfaceProperties ipInterfaceProperties = a.GetIPProperties();
-                mtuList.Add((ushort)ipInterfaceProperties.GetIPv4Properties().Mtu);
+                mtuList.Add((ushort)adapter.GetIPProperties().GetIPv4Properties().Mtu);
             }
 
             // This value is returned when no adapter qualifies.

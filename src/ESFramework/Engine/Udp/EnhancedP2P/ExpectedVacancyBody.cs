@@ -73,12 +73,12 @@ namespace ESFramework.Engine.Udp.EnhancedP2P
         public ExpectedVacancyBody()
         { }
 
-        public ExpectedVacancyBody(ulong minID, ulong maxID, ulong[] idArray, bool acd)
+        public ExpectedVacancyBody(ulong minID, ulong maxID, ulong[] idArray, bool ascending)
         {
             this.minIDInReceivedCache = minID;
             this.maxIDInReceivedCache = maxID;
             this.vacancyIDArray = idArray;
-            this.ascending = acd;
+            this.ascending = ascending;
         }
 
         /// <summary>
