@@ -70,7 +70,7 @@ namespace App.Networking.Udp
         /// </summary>
         public bool AddPacket(UdpPacket packet)
         {
-            this.buffer.Add(packet.picqMSsOX(), packet);
+            this.buffer.Add(packet.GetDatagramID(), packet);
             return this.buffer.PeekHead() != null;
         }
 
@@ -85,26 +85,26 @@ namespace App.Networking.Udp
                 return null;
             }
 
-            if (head.sMDZFAUv1() == PacketType.HsdyfVqCA)//单包消息
+            if (head.GetPacketType() == PacketType.Single)//单包消息
             {
                 this.buffer.PopHead();
-                return head.YFkFbgaQx();
+                return head.GetData();
             }
 
-            if (head.sMDZFAUv1() != PacketType.J73ejQo9I)
+            if (head.GetPacketType() != PacketType.FirstFragment)
             {
-                string error = string.Format(LiteralDecoder.Decode("RABhAHQAYQBGAHIAYQBnAG0AZQBuAHQAVAB5AHAAZQAgAGkAcwAgAFcAcgBvAG4AZwAgACEAIABEAGEAdABhAGcAcgBhAG0ASQBEADoAewAwAH0AIAAsAEQAYQB0AGEARgByAGEAZwBtAGUAbgB0AFQAeQBwAGUAOgB7ADEAfQAgACwAQwBvAHUAbgB0AEkAbgBDAGEAYwBoAGUAOgB7ADIAfQA="), head.picqMSsOX(), (int)head.sMDZFAUv1(), this.buffer.Count);
+                string error = string.Format(LiteralDecoder.Decode("RABhAHQAYQBGAHIAYQBnAG0AZQBuAHQAVAB5AHAAZQAgAGkAcwAgAFcAcgBvAG4AZwAgACEAIABEAGEAdABhAGcAcgBhAG0ASQBEADoAewAwAH0AIAAsAEQAYQB0AGEARgByAGEAZwBtAGUAbgB0AFQAeQBwAGUAOgB7ADEAfQAgACwAQwBvAHUAbgB0AEkAbgBDAGEAYwBoAGUAOgB7ADIAfQA="), head.GetDatagramID(), (int)head.GetPacketType(), this.buffer.Count);
                 throw new PacketFormatException(error);
             }
 
             bool completed = false;
-            int totalLength = head.aq();
+            int totalLength = head.GetLength();
             uint fragmentCount = 2;
             UdpPacket fragment = this.buffer.Peek(this.buffer.HeadID + fragmentCount - 1);
             while (fragment != null)
             {
-                totalLength += fragment.aq();
-                if (fragment.sMDZFAUv1() == PacketType.picqMSsOX)//最后一个分片
+                totalLength += fragment.GetLength();
+                if (fragment.GetPacketType() == PacketType.LastFragment)//最后一个分片
                 {
                     completed = true;
                     break;
@@ -123,8 +123,8 @@ namespace App.Networking.Udp
             for (uint i = 0; i < fragmentCount; i++)
             {
                 fragment = this.buffer.PopHead();
-                Buffer.BlockCopy(fragment.ap(), fragment.J73ejQo9I(), message, offset, fragment.aq());
-                offset += fragment.aq();
+                Buffer.BlockCopy(fragment.GetBuffer(), fragment.GetOffset(), message, offset, fragment.GetLength());
+                offset += fragment.GetLength();
             }
             this.lastCompletedID = this.buffer.HeadID - 1;
             return message;
@@ -166,7 +166,7 @@ namespace App.Networking.Udp
                     this.singleLossCounter += receivedCount;
                     if (this.singleLossCounter >= 2000)
                     {
-                        this.sender.ax(startID, maxID, vacancies.ToArray(), true);
+                        this.sender.SendExpectedVacancy(startID, maxID, vacancies.ToArray(), true);
                         this.singleLossCounter = 0;
                     }
                 }
@@ -174,7 +174,7 @@ namespace App.Networking.Udp
                 {
                     this.lastSingleLossID = vacancies[0];
                     this.singleLossCounter = 0;
-                    this.sender.ax(startID, maxID, vacancies.ToArray(), true);
+                    this.sender.SendExpectedVacancy(startID, maxID, vacancies.ToArray(), true);
                 }
                 return;
             }
@@ -185,7 +185,7 @@ namespace App.Networking.Udp
             {
                 if (this.ascendingTurn)
                 {
-                    this.sender.ax(startID, maxID, vacancies.ToArray(), true);
+                    this.sender.SendExpectedVacancy(startID, maxID, vacancies.ToArray(), true);
                     this.lossRecords.Add(vacancies);
                     this.lossCount += vacancies.Count;
                     this.ackCounter = 0;
@@ -195,7 +195,7 @@ namespace App.Networking.Udp
                     List<ulong> descending = this.buffer.GetDescendingVacancyIDs(50, out startID, out maxID);
                     if (descending.Count > 0)
                     {
-                        this.sender.ax(startID, maxID, descending.ToArray(), false);
+                        this.sender.SendExpectedVacancy(startID, maxID, descending.ToArray(), false);
                     }
                 }
                 this.ascendingTurn = !this.ascendingTurn;
