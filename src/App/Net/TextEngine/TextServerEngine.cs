@@ -71,13 +71,13 @@ namespace App.Net.TextEngine {
             try
             {
                 hdRtQETG8g3xhH2u09.ClientSession tcpContext = (hdRtQETG8g3xhH2u09.ClientSession)context;
-                tcpContext.NetStream.BeginRead(tcpContext.tg3QsLgnC(), tcpContext.ch(), tcpContext.ci(), new AsyncCallback(this.ServeOverLap), tcpContext);
+                tcpContext.NetStream.BeginRead(tcpContext.GetReadBuffer(), tcpContext.GetReadOffset(), tcpContext.GetReadLength(), new AsyncCallback(this.ServeOverLap), tcpContext);
             }
             catch (Exception ex)
             {
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    this.tg3QsLgnC(context, DisconnectedType.NetworkInterrupted);
+                    this.DisconnectClient(context, DisconnectedType.NetworkInterrupted);
                 }
                 else
                 {
@@ -100,51 +100,51 @@ namespace App.Net.TextEngine {
                 int receivedLen = tcpContext.NetStream.EndRead(ia);
                 if (receivedLen == 0)//客户端关闭
                 {
-                    tg3QsLgnC(tcpContext, DisconnectedType.NetworkInterrupted);
+                    DisconnectClient(tcpContext, DisconnectedType.NetworkInterrupted);
                     return;
                 }
-                tcpContext.HsdyfVqCA(receivedLen);
-                string s = tcpContext.J73ejQo9I();
+                tcpContext.AddReceivedLength(receivedLen);
+                string s = tcpContext.ReadNextMessage();
                 while (s != null)
                 {
                     IMessageHeader header = this.TextContractHelper.ParseMessageHeader(s);
                     if (header == null)
                     {
-                        tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
+                        DisconnectClient(tcpContext, DisconnectedType.InvalidMessage);
                         AppLogger.Log(LiteralDecoder.Decode("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.Decode("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.InvalidHeader), LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
-                        di(tcpContext.UserAddress, MessageInvalidType.InvalidHeader);
+                        RaiseInvalidMessage(tcpContext.UserAddress, MessageInvalidType.InvalidHeader);
                         return;
                     }
 
                     TextMessage msg = new TextMessage(header, s, tcpContext.UserAddress);
-                    sMDZFAUv1(tcpContext, msg);
-                    s = tcpContext.J73ejQo9I();
+                    HandleMessage(tcpContext, msg);
+                    s = tcpContext.ReadNextMessage();
                 }
 
                 //接收下一条消息
 				if (!this.cyWRuEoAq && !tcpContext.NetStreamDisposed)
                 {
-					if (tcpContext.r3XI94jAP())
+					if (tcpContext.BufferIsFull())
                     {
-                        tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
+                        DisconnectClient(tcpContext, DisconnectedType.InvalidMessage);
                         AppLogger.Log(LiteralDecoder.Decode("RQByAHIAbwByAE0AZQBzAHMAYQBnAGUA"), string.Format(LiteralDecoder.Decode("UwBvAHUAcgBjAGUAIABBAGQAZAByAGUAcwBzADoAewAwAH0AIAAsAE0AZQBzAHMAYQBnAGUASQBuAHYAYQBsAGkAZABUAHkAcABlADoAewAxAH0A"), tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow), LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.Standard);
-                        di(tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow);
+                        RaiseInvalidMessage(tcpContext.UserAddress, MessageInvalidType.MessageSizeOverflow);
                         return;
                     }
 
-                    tcpContext.NetStream.BeginRead(tcpContext.tg3QsLgnC(), tcpContext.ch(), tcpContext.ci(), new AsyncCallback(this.ServeOverLap), tcpContext);
+                    tcpContext.NetStream.BeginRead(tcpContext.GetReadBuffer(), tcpContext.GetReadOffset(), tcpContext.GetReadLength(), new AsyncCallback(this.ServeOverLap), tcpContext);
                 }
             }
             catch (Exception ex)
             {
                 if (ex is IOException || ex is ObjectDisposedException)
                 {
-                    this.tg3QsLgnC(tcpContext, DisconnectedType.NetworkInterrupted);
+                    this.DisconnectClient(tcpContext, DisconnectedType.NetworkInterrupted);
                 }
                 else
                 {
                     AppLogger.Log(ex, LiteralDecoder.Decode("RQBTAEYAcgBhAG0AZQB3AG8AcgBrAC4ARQBuAGcAaQBuAGUALgBUAGMAcAAuAFMAZQByAHYAZQByAC4AVABlAHgAdABUAGMAcABFAG4AZwBpAG4AZQAuAFMAZQByAHYAZQBPAHYAZQByAEwAYQBwAA=="), ErrorLevel.High);
-                    this.tg3QsLgnC(tcpContext, DisconnectedType.InvalidMessage);
+                    this.DisconnectClient(tcpContext, DisconnectedType.InvalidMessage);
                 }
             }
 }
