@@ -29,9 +29,8 @@ namespace App.Timestamps
         public void ToStream(byte[] array, int start)
         {
             TimeSpan ts = timestamp - DateTime.Parse(StringDecoder.Decode("MgAwADEAMAAtADAAMQAtADAAMQAgADAAMAA6ADAAMAA6ADAAMAA="));
-            double dLen = ts.TotalMilliseconds;
-            byte[] daleArray = BitConverter.GetBytes(dLen);
-            Buffer.BlockCopy(daleArray, 0, array, start, 8);
+            byte[] milliseconds = BitConverter.GetBytes(ts.TotalMilliseconds);
+            Buffer.BlockCopy(milliseconds, 0, array, start, 8);
         }
 
         public static TimestampBody FromBytes(byte[] array, int start)
